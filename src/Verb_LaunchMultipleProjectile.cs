@@ -241,14 +241,7 @@ namespace Verse
             {
                 projectile4.Launch(manningPawn, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
             }
-            // A normal hit always counts as fired. Returns from the earlier branches skip this
-            // record.
-            flag = true;
-            if (flag && base.CasterIsPawn)
-            {
-                base.CasterPawn.records.Increment(RecordDefOf.ShotsFired);
-            }
-            return flag;
+            return true;
         }
     }
 }

@@ -36,8 +36,7 @@ namespace Verse {
         
         protected override bool TryCastShot()
         {
-            // The base class already records ShotsFired on a normal hit, so such a shot is counted
-            // twice here.
+            // Every shot fired counts once here, whatever its outcome.
             bool flag = base.TryCastShot();
             if (flag && base.CasterIsPawn)
             {
