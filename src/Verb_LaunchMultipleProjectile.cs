@@ -26,15 +26,15 @@ namespace Verse
             {
                 return false;
             }
-            ShootLine shootLine; ShootLine ShootLine2; ShootLine shootLine3; //one shoot line per projectile
+            ShootLine shootLine; ShootLine shootLine2; ShootLine shootLine3; //one shoot line per projectile
             // Only the first line's result decides line of sight. The other two lines are searched
             // but their results are ignored.
-            bool flag = base.TryFindShootLineFromTo(base.caster.Position, base.currentTarget, out shootLine); //find at least 1 way to hit
-            base.TryFindShootLineFromTo(base.caster.Position, base.currentTarget, out ShootLine2);
+            bool hasLineOfSight = base.TryFindShootLineFromTo(base.caster.Position, base.currentTarget, out shootLine); //find at least 1 way to hit
+            base.TryFindShootLineFromTo(base.caster.Position, base.currentTarget, out shootLine2);
             base.TryFindShootLineFromTo(base.caster.Position, base.currentTarget, out shootLine3);
             // When the burst may continue without line of sight, all three projectiles still
             // launch from whatever lines were found.
-            if (this.verbProps.stopBurstWithoutLos && !flag) //no line of sight - stop
+            if (this.verbProps.stopBurstWithoutLos && !hasLineOfSight) //no line of sight - stop
             {
                 return false;
             }
@@ -62,7 +62,7 @@ namespace Verse
             // All three are spawned before the outcome is chosen, so every branch below must
             // launch all three.
             Projectile projectile2 = (Projectile)GenSpawn.Spawn(projectile, shootLine.Source, caster.Map);
-            Projectile projectile3 = (Projectile)GenSpawn.Spawn(projectile, ShootLine2.Source, caster.Map);
+            Projectile projectile3 = (Projectile)GenSpawn.Spawn(projectile, shootLine2.Source, caster.Map);
             Projectile projectile4 = (Projectile)GenSpawn.Spawn(projectile, shootLine3.Source, caster.Map);
             projectile2.FreeIntercept = (canFreeInterceptNow && !projectile2.def.projectile.flyOverhead);
             projectile3.FreeIntercept = (canFreeInterceptNow && !projectile3.def.projectile.flyOverhead);
@@ -141,7 +141,7 @@ namespace Verse
                 if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToWild", -1f); }
 
                 shootLine.ChangeDestToMissWild();
-                ShootLine2.ChangeDestToMissWild();
+                shootLine2.ChangeDestToMissWild();
                 shootLine3.ChangeDestToMissWild();
 
                 if (currentTarget.HasThing)
@@ -164,7 +164,7 @@ namespace Verse
                     projectile4.InterceptWalls = true;
                 }
                 projectile2.Launch(manningPawn, drawPos, shootLine.Dest, equipment, currentTarget.Thing); 
-                projectile3.Launch(manningPawn, drawPos, ShootLine2.Dest, equipment, currentTarget.Thing);
+                projectile3.Launch(manningPawn, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
                 projectile4.Launch(manningPawn, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
                 return true;
             }
@@ -225,7 +225,7 @@ namespace Verse
             }
             else
             {
-                projectile3.Launch(manningPawn, drawPos, ShootLine2.Dest, equipment, currentTarget.Thing);
+                projectile3.Launch(manningPawn, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
             }
             // 3
             if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f); }

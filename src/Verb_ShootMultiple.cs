@@ -37,12 +37,12 @@ namespace Verse {
         protected override bool TryCastShot()
         {
             // Every shot fired counts once here, whatever its outcome.
-            bool flag = base.TryCastShot();
-            if (flag && base.CasterIsPawn)
+            bool fired = base.TryCastShot();
+            if (fired && base.CasterIsPawn)
             {
                 base.CasterPawn.records.Increment(RecordDefOf.ShotsFired);
             }
-            return flag;
+            return fired;
         }
     }
 }
