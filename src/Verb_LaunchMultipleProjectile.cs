@@ -48,12 +48,12 @@ namespace Verse
                     comp.Notify_ProjectileLaunched();
                 }
             }
-            Thing manningPawn = caster; //the launcher: the caster, or the pawn manning it
+            Thing launcher = caster; //the launcher: the caster, or the pawn manning it
             Thing equipment = ownerEquipment;
-            CompMannable targetPawn = caster.TryGetComp<CompMannable>();
-            if (targetPawn != null && targetPawn.ManningPawn != null) //a manned caster fires through its manning pawn
+            CompMannable compMannable = caster.TryGetComp<CompMannable>();
+            if (compMannable != null && compMannable.ManningPawn != null) //a manned caster fires through its manning pawn
             {
-                manningPawn = targetPawn.ManningPawn;
+                launcher = compMannable.ManningPawn;
                 equipment = caster;
             }
             // Every projectile starts its flight from the caster's draw position, whatever each
@@ -125,9 +125,9 @@ namespace Verse
                         {
                             projectile4.InterceptWalls = true;
                         }
-                        projectile2.Launch(manningPawn, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
-                        projectile3.Launch(manningPawn, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
-                        projectile4.Launch(manningPawn, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
+                        projectile2.Launch(launcher, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
+                        projectile3.Launch(launcher, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
+                        projectile4.Launch(launcher, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
                         return true;
                     }
                 }
@@ -163,9 +163,9 @@ namespace Verse
                 {
                     projectile4.InterceptWalls = true;
                 }
-                projectile2.Launch(manningPawn, drawPos, shootLine.Dest, equipment, currentTarget.Thing); 
-                projectile3.Launch(manningPawn, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
-                projectile4.Launch(manningPawn, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
+                projectile2.Launch(launcher, drawPos, shootLine.Dest, equipment, currentTarget.Thing); 
+                projectile3.Launch(launcher, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
+                projectile4.Launch(launcher, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
                 return true;
             }
             // Cover only catches the shot when the target is a pawn. Otherwise the shot drops
@@ -190,9 +190,9 @@ namespace Verse
                     {
                         projectile4.InterceptWalls = true;
                     }
-                    projectile2.Launch(manningPawn, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
-                    projectile3.Launch(manningPawn, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
-                    projectile4.Launch(manningPawn, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
+                    projectile2.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
+                    projectile3.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
+                    projectile4.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
                     return true;
                 }
             }
@@ -207,11 +207,11 @@ namespace Verse
             // shoot line.
             if (currentTarget.Thing != null)
             {
-                projectile2.Launch(manningPawn, drawPos, currentTarget, equipment, currentTarget.Thing);
+                projectile2.Launch(launcher, drawPos, currentTarget, equipment, currentTarget.Thing);
             }
             else
             {
-                projectile2.Launch(manningPawn, drawPos, shootLine.Dest, equipment, currentTarget.Thing);
+                projectile2.Launch(launcher, drawPos, shootLine.Dest, equipment, currentTarget.Thing);
             }
             // 2
             if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f); }
@@ -221,11 +221,11 @@ namespace Verse
             }
             if (currentTarget.Thing != null)
             {
-                projectile3.Launch(manningPawn, drawPos, currentTarget, equipment, currentTarget.Thing);
+                projectile3.Launch(launcher, drawPos, currentTarget, equipment, currentTarget.Thing);
             }
             else
             {
-                projectile3.Launch(manningPawn, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
+                projectile3.Launch(launcher, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
             }
             // 3
             if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f); }
@@ -235,11 +235,11 @@ namespace Verse
             }
             if (currentTarget.Thing != null)
             {
-                projectile4.Launch(manningPawn, drawPos, currentTarget, equipment, currentTarget.Thing);
+                projectile4.Launch(launcher, drawPos, currentTarget, equipment, currentTarget.Thing);
             }
             else
             {
-                projectile4.Launch(manningPawn, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
+                projectile4.Launch(launcher, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
             }
             return true;
         }
