@@ -72,37 +72,37 @@ namespace Verse
             // gives 1.0, which passes the 0.5 check.
             if (this.verbProps.forcedMissRadius > 0.5f)
             {
-                float num = (currentTarget.Cell - caster.Position).LengthHorizontalSquared;
-                float num2;
-                if (num < 9f)
+                float distanceSquared = (currentTarget.Cell - caster.Position).LengthHorizontalSquared;
+                float missRadius;
+                if (distanceSquared < 9f)
                 {
-                    num2 = 0f;
+                    missRadius = 0f;
                 }
-                else if (num < 25f)
+                else if (distanceSquared < 25f)
                 {
-                    num2 = verbProps.forcedMissRadius * 0.5f;
+                    missRadius = verbProps.forcedMissRadius * 0.5f;
                 }
-                else if (num < 49f)
+                else if (distanceSquared < 49f)
                 {
-                    num2 = verbProps.forcedMissRadius * 0.8f;
+                    missRadius = verbProps.forcedMissRadius * 0.8f;
                 }
                 else
                 {
-                    num2 = verbProps.forcedMissRadius * 1f;
+                    missRadius = verbProps.forcedMissRadius * 1f;
                 }
-                if (num2 > 0.5f)
+                if (missRadius > 0.5f)
                 {
-                    int numcellsinradius = GenRadial.NumCellsInRadius(verbProps.forcedMissRadius);
+                    int numCellsInRadius = GenRadial.NumCellsInRadius(verbProps.forcedMissRadius);
                     // Index 0 of the radial pattern is the target cell itself, so only a nonzero
                     // roll counts as a miss.
-                    int randomrock = Rand.Range(0, numcellsinradius); //0 hits, >0 misses
-                    if (randomrock > 0) //force the projectiles to miss around the target cell
+                    int radialIndex = Rand.Range(0, numCellsInRadius); //0 hits, >0 misses
+                    if (radialIndex > 0) //force the projectiles to miss around the target cell
                     {
                         if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToForRad", -1f); } //debugging
 
                         // All three projectiles go to the same offset cell, not three separate
                         // ones.
-                        IntVec3 forcedMissTarget = currentTarget.Cell + GenRadial.RadialPattern[randomrock];
+                        IntVec3 forcedMissTarget = currentTarget.Cell + GenRadial.RadialPattern[radialIndex];
                         // Projectiles are kept from striking the original target on their way to
                         // the miss cell.
                         if (currentTarget.HasThing)
