@@ -20,9 +20,9 @@ namespace Verse
             {
                 return false;
             }
-            ThingDef projectile = this.Projectile;
+            ThingDef projectileDef = this.Projectile;
             // With no projectile def there is nothing to spawn, so the shot fails.
-            if (projectile == null)
+            if (projectileDef == null)
             {
                 return false;
             }
@@ -61,12 +61,12 @@ namespace Verse
             Vector3 drawPos = caster.DrawPos;
             // All three are spawned before the outcome is chosen, so every branch below must
             // launch all three.
-            Projectile projectile2 = (Projectile)GenSpawn.Spawn(projectile, shootLine.Source, caster.Map);
-            Projectile projectile3 = (Projectile)GenSpawn.Spawn(projectile, shootLine2.Source, caster.Map);
-            Projectile projectile4 = (Projectile)GenSpawn.Spawn(projectile, shootLine3.Source, caster.Map);
+            Projectile projectile1 = (Projectile)GenSpawn.Spawn(projectileDef, shootLine.Source, caster.Map);
+            Projectile projectile2 = (Projectile)GenSpawn.Spawn(projectileDef, shootLine2.Source, caster.Map);
+            Projectile projectile3 = (Projectile)GenSpawn.Spawn(projectileDef, shootLine3.Source, caster.Map);
+            projectile1.FreeIntercept = (canFreeInterceptNow && !projectile1.def.projectile.flyOverhead);
             projectile2.FreeIntercept = (canFreeInterceptNow && !projectile2.def.projectile.flyOverhead);
             projectile3.FreeIntercept = (canFreeInterceptNow && !projectile3.def.projectile.flyOverhead);
-            projectile4.FreeIntercept = (canFreeInterceptNow && !projectile4.def.projectile.flyOverhead);
             // Forced misses grow with squared distance: under 3 cells none, under 5 half, under 7
             // 80%, beyond that the full radius. For example, forcedMissRadius 2 at distance 4 (16)
             // gives 1.0, which passes the 0.5 check.
@@ -107,12 +107,16 @@ namespace Verse
                         // the miss cell.
                         if (currentTarget.HasThing)
                         {
+                            projectile1.ThingToNeverIntercept = currentTarget.Thing;
                             projectile2.ThingToNeverIntercept = currentTarget.Thing;
                             projectile3.ThingToNeverIntercept = currentTarget.Thing;
-                            projectile4.ThingToNeverIntercept = currentTarget.Thing;
                         }
 
                         // Only projectiles that do not fly overhead can be stopped by walls.
+                        if (!projectile1.def.projectile.flyOverhead)
+                        {
+                            projectile1.InterceptWalls = true;
+                        }
                         if (!projectile2.def.projectile.flyOverhead)
                         {
                             projectile2.InterceptWalls = true;
@@ -121,13 +125,9 @@ namespace Verse
                         {
                             projectile3.InterceptWalls = true;
                         }
-                        if (!projectile4.def.projectile.flyOverhead)
-                        {
-                            projectile4.InterceptWalls = true;
-                        }
+                        projectile1.Launch(launcher, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
                         projectile2.Launch(launcher, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
                         projectile3.Launch(launcher, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
-                        projectile4.Launch(launcher, drawPos, forcedMissTarget, equipment, currentTarget.Thing);
                         return true;
                     }
                 }
@@ -146,11 +146,15 @@ namespace Verse
 
                 if (currentTarget.HasThing)
                 {
+                    projectile1.ThingToNeverIntercept = currentTarget.Thing;
                     projectile2.ThingToNeverIntercept = currentTarget.Thing;
                     projectile3.ThingToNeverIntercept = currentTarget.Thing;
-                    projectile4.ThingToNeverIntercept = currentTarget.Thing;
                 }
 
+                if (!projectile1.def.projectile.flyOverhead)
+                {
+                    projectile1.InterceptWalls = true;
+                }
                 if (!projectile2.def.projectile.flyOverhead)
                 {
                     projectile2.InterceptWalls = true;
@@ -159,13 +163,9 @@ namespace Verse
                 {
                     projectile3.InterceptWalls = true;
                 }
-                if (!projectile4.def.projectile.flyOverhead)
-                {
-                    projectile4.InterceptWalls = true;
-                }
-                projectile2.Launch(launcher, drawPos, shootLine.Dest, equipment, currentTarget.Thing); 
-                projectile3.Launch(launcher, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
-                projectile4.Launch(launcher, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
+                projectile1.Launch(launcher, drawPos, shootLine.Dest, equipment, currentTarget.Thing); 
+                projectile2.Launch(launcher, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
+                projectile3.Launch(launcher, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
                 return true;
             }
             // Cover only catches the shot when the target is a pawn. Otherwise the shot drops
@@ -178,6 +178,10 @@ namespace Verse
                 {
                     // All three projectiles aim at the same randomly chosen cover thing.
                     Thing randomCoverToMissInto = shotReport.GetRandomCoverToMissInto();
+                    if (!projectile1.def.projectile.flyOverhead)
+                    {
+                        projectile1.InterceptWalls = true;
+                    }
                     if (!projectile2.def.projectile.flyOverhead)
                     {
                         projectile2.InterceptWalls = true;
@@ -186,34 +190,44 @@ namespace Verse
                     {
                         projectile3.InterceptWalls = true;
                     }
-                    if (!projectile4.def.projectile.flyOverhead)
-                    {
-                        projectile4.InterceptWalls = true;
-                    }
+                    projectile1.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
                     projectile2.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
                     projectile3.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
-                    projectile4.Launch(launcher, drawPos, randomCoverToMissInto, equipment, currentTarget.Thing);
                     return true;
                 }
             }
             if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f); }
             // Walls block a normal hit only when aiming at a cell or at a thing that fills its
             // whole cell.
+            if (!projectile1.def.projectile.flyOverhead)
+            {
+                projectile1.InterceptWalls = (!currentTarget.HasThing || currentTarget.Thing.def.Fillage == FillCategory.Full);
+            }
+            // A thing target is aimed at directly. A cell target uses the end of this projectile's
+            // shoot line.
+            if (currentTarget.Thing != null)
+            {
+                projectile1.Launch(launcher, drawPos, currentTarget, equipment, currentTarget.Thing);
+            }
+            else
+            {
+                projectile1.Launch(launcher, drawPos, shootLine.Dest, equipment, currentTarget.Thing);
+            }
+            // 2
+            if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f); }
             if (!projectile2.def.projectile.flyOverhead)
             {
                 projectile2.InterceptWalls = (!currentTarget.HasThing || currentTarget.Thing.def.Fillage == FillCategory.Full);
             }
-            // A thing target is aimed at directly. A cell target uses the end of this projectile's
-            // shoot line.
             if (currentTarget.Thing != null)
             {
                 projectile2.Launch(launcher, drawPos, currentTarget, equipment, currentTarget.Thing);
             }
             else
             {
-                projectile2.Launch(launcher, drawPos, shootLine.Dest, equipment, currentTarget.Thing);
+                projectile2.Launch(launcher, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
             }
-            // 2
+            // 3
             if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f); }
             if (!projectile3.def.projectile.flyOverhead)
             {
@@ -225,21 +239,7 @@ namespace Verse
             }
             else
             {
-                projectile3.Launch(launcher, drawPos, shootLine2.Dest, equipment, currentTarget.Thing);
-            }
-            // 3
-            if (DebugViewSettings.drawShooting) { MoteMaker.ThrowText(caster.DrawPos, caster.Map, "ToHit", -1f); }
-            if (!projectile4.def.projectile.flyOverhead)
-            {
-                projectile4.InterceptWalls = (!currentTarget.HasThing || currentTarget.Thing.def.Fillage == FillCategory.Full);
-            }
-            if (currentTarget.Thing != null)
-            {
-                projectile4.Launch(launcher, drawPos, currentTarget, equipment, currentTarget.Thing);
-            }
-            else
-            {
-                projectile4.Launch(launcher, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
+                projectile3.Launch(launcher, drawPos, shootLine3.Dest, equipment, currentTarget.Thing);
             }
             return true;
         }
